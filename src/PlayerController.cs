@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PlayerController : MonoBehaviour
+{
+    [SerializeField] public float health;
+
+    public void DamagePlayer(int damage)
+    {
+        health -= damage;
+    }
+}
