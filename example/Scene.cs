@@ -11,8 +11,8 @@ namespace Example
     /// </summary>
     public static class Scene
     {
-        public const int PlayerLayer = 6;
-        public static readonly LayerMask PlayerMask = new LayerMask { value = 1 << PlayerLayer };
+        private const int PlayerLayer = 6;
+        private static readonly LayerMask PlayerMask = new LayerMask { value = 1 << PlayerLayer };
 
         public static GameObject GameManager(Room currentRoom, int manaPoints)
         {

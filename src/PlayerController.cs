@@ -1,5 +1,8 @@
 using UnityEngine;
 
+/// <summary>
+/// The player's health, which the goblins' hits lower.
+/// </summary>
 public class PlayerController : MonoBehaviour
 {
     [SerializeField] public float health;
