@@ -58,7 +58,7 @@ namespace Enemy
                     // The corpse can be raised only when a ray of length 2 toward the player hits
                     // the mask layers. Otherwise Update ends here.
                     if (!Physics2D.Raycast(transform.position, directionToPlayer, 2, mask)) return;
-                    if (Input.GetKeyDown(KeyCode.E) && manaManager.GetManaPoints() > 0)
+                    if (Input.GetKeyDown(KeyCode.E) && manaManager.GetManaPoints() > 0 && manaManager.GetManaPoints() >= manaPoints)
                     {
                         Instantiate(ally, transform.position, Quaternion.identity);
                         gameObject.SetActive(false);
@@ -116,6 +116,7 @@ namespace Enemy
                     {
                         allyTimer = 0f;
                         allAllies = GameObject.FindGameObjectsWithTag("Ally");
+                        var allyHit = false;
                         foreach (var ally in allAllies)
                         {
                             if ((Vector3.Distance(ally.transform.position, transform.position)) >= allyRange) continue;
@@ -126,6 +127,7 @@ namespace Enemy
                                 if (!goblinAlly.IsDead())
                                 {
                                     goblinAlly.DamageEnemy(this.allyAttacking, this.transform);
+                                    allyHit = true;
                                 }
                             }
                             else if (skeletonAlly != null)
@@ -133,10 +135,11 @@ namespace Enemy
                                 if (!skeletonAlly.IsDead())
                                 {
                                     skeletonAlly.DamageEnemy(this.allyAttacking, this.transform);
+                                    allyHit = true;
                                 }
                             }
                         }
-                        animator.SetTrigger(Attack);
+                        if (allyHit) animator.SetTrigger(Attack);
                     }
                 }
             // This check runs after the branches above, so a lethal hit takes effect on the next
@@ -144,6 +147,7 @@ namespace Enemy
             if ((health <= 0) && (!dead))
             {
                 dead = true;
+                agent.enabled = false;
                 animator.SetTrigger(Die);
                 FindObjectOfType<AudioManager>().Play("Blood");
             }

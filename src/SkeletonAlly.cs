@@ -59,9 +59,9 @@ namespace Enemy
                 // on mask.
                 if (Physics2D.Raycast(transform.position, directionToPlayer, 2f, mask))
                 {
-                    // The check needs only mana above zero, but the full manaPoints cost is then
-                    // deducted.
-                    if (Input.GetKeyDown(KeyCode.E) && manaManager.GetManaPoints() > 0)
+                    // The raise needs mana above zero and at least the full manaPoints cost it
+                    // deducts.
+                    if (Input.GetKeyDown(KeyCode.E) && manaManager.GetManaPoints() > 0 && manaManager.GetManaPoints() >= manaPoints)
                     {
                         Instantiate(ally, transform.position, Quaternion.identity);
                         // Destroy takes effect at the end of the frame, so the mana deduction
@@ -184,6 +184,7 @@ namespace Enemy
             if (health <= 0 && !dead)
             {
                 dead = true;
+                agent.enabled = false;
                 animator.SetTrigger(Die);
             }
         }

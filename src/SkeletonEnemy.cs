@@ -62,7 +62,7 @@ namespace Enemy
             {
                 if (Physics2D.Raycast(transform.position, directionToPlayer, 2f, mask))
                 {
-                    if (Input.GetKeyDown(KeyCode.E) && manaManager.GetManaPoints() > 0)
+                    if (Input.GetKeyDown(KeyCode.E) && manaManager.GetManaPoints() > 0 && manaManager.GetManaPoints() >= manaPoints)
                     {
                         Instantiate(ally, transform.position, Quaternion.identity);
                         // Deactivated rather than destroyed. FindGameObjectsWithTag skips inactive
@@ -113,13 +113,14 @@ namespace Enemy
                 }
 
                 // This is a separate timer on the same attackSpeed period. Allies in range are hit
-                // without line of sight, and Attack triggers even when none are near.
+                // without line of sight, and Attack triggers only when one is hit.
                 allyTimer += Time.deltaTime;
                 if (allyTimer > attackSpeed)
                 {
                     allyTimer = 0;
 
                     allAllies = GameObject.FindGameObjectsWithTag("Ally");
+                    var allyHit = false;
                     foreach (var allAlly in allAllies)
                     {
                         if (Vector3.Distance(allAlly.transform.position, transform.position) < allyRange)
@@ -129,23 +130,30 @@ namespace Enemy
                             if (allyEnemy != null)
                             {
                                 if(!allyEnemy.IsDead())
+                                {
                                     allyEnemy.DamageEnemy(allyAttacking, transform);
+                                    allyHit = true;
+                                }
                             }
                             else if (skeletonEnemy != null)
                             {
                                 if(!skeletonEnemy.IsDead())
+                                {
                                     skeletonEnemy.DamageEnemy(allyAttacking, transform);
+                                    allyHit = true;
+                                }
                             }
                         }
                     }
                     
-                    animator.SetTrigger(Attack);
+                    if (allyHit) animator.SetTrigger(Attack);
                 }
             }
 
             if (health <= 0 && !dead)
             {
                 dead = true;
+                agent.enabled = false;
                 animator.SetTrigger(Die);
                 FindObjectOfType<Sound.AudioManager>().Play("Blood");
             }

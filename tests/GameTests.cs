@@ -111,10 +111,12 @@ public class GameTests
 
         enemy.DamageEnemy(6, player.transform);
         Assert.False(enemy.IsDead());
+        Frames(1);
+        // It fell while chasing: the corpse's agent stops.
+        Assert.True(enemy.IsDead() && !Agent(enemy).enabled);
         // With the player within reach of the corpse, a dead goblin's Update goes on to the death check.
         player.transform.position = new Vector3(2, 3, 0);
-        Frames(2);
-        Assert.True(enemy.IsDead());
+        Frames(1);
         Assert.Equal(1, Triggered(enemy, "Die"));
         Assert.Equal(1, Played("Blood"));
     }
@@ -131,20 +133,20 @@ public class GameTests
         Frames(1);
         player.transform.position = new Vector3(1.2f, 0, 0);
         Frames(1);
-        Host.Set(mana, ("manaPoints", 0));
+        Host.Set(mana, ("manaPoints", 3));
         Host.Press(KeyCode.E);
         Frames(1);
         Assert.Empty(GameObject.FindGameObjectsWithTag("Ally"));
 
-        // Mana above zero is enough, and the whole cost is taken.
-        Host.Set(mana, ("manaPoints", 3));
+        // The whole cost is needed, and taken.
+        Host.Set(mana, ("manaPoints", 5));
         Host.Press(KeyCode.E);
         Frames(1);
         var ally = Assert.Single(GameObject.FindGameObjectsWithTag("Ally"));
         Assert.Equal(kind + " Ally(Clone)", ally.name);
         Near(new Vector3(3, 0, 0), ally.transform.position);
         Assert.False(enemy.gameObject.activeSelf);
-        Assert.Equal(-2, mana.GetManaPoints());
+        Assert.Equal(0, mana.GetManaPoints());
     }
 
     [Fact]
@@ -176,11 +178,13 @@ public class GameTests
     [Fact]
     public void AFallenSkeletonAllyIsRaisedAgainAsANewOne()
     {
-        var fallen = Spawn<SkeletonAlly>(Scene.SkeletonAllyPrefab(), new Vector3(1, 0, 0));
+        var fallen = Spawn<SkeletonAlly>(Scene.SkeletonAllyPrefab(), new Vector3(5, 0, 0));
         fallen.health = 0;
         Frames(2);
-        Assert.True(fallen.IsDead());
+        // It fell while walking to the player: its agent stops.
+        Assert.True(fallen.IsDead() && !Agent(fallen).enabled);
         Assert.Equal(1, Triggered(fallen, "Die"));
+        player.transform.position = new Vector3(4, 0, 0);
         Host.Press(KeyCode.E);
         Frames(1);
         var raised = Assert.Single(GameObject.FindGameObjectsWithTag("Ally")).GetComponent<SkeletonAlly>();
