@@ -28,7 +28,7 @@ namespace Enemy
             }
         }
 
-        public void DamageEnemy(int damage, Transform attack)
+        public void DamageEnemy(int damage, Transform attacker)
         {
             health -= damage;
         }

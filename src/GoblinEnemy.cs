@@ -67,9 +67,9 @@ namespace Enemy
             }
             else
             {
-                var x = directionToPlayer.x < 0;
+                var isFacingLeft = directionToPlayer.x < 0;
                     // The sign of the X scale flips the sprite to face the player, at size 1.5.
-                    transform.localScale = new Vector3(x ? -1.5f: 1.5f, 1.5f, 1.5f);
+                    transform.localScale = new Vector3(isFacingLeft ? -1.5f: 1.5f, 1.5f, 1.5f);
                     if (directionToPlayer.magnitude < range)
                     {
                         timer += Time.deltaTime;
@@ -117,11 +117,11 @@ namespace Enemy
                         allyTimer = 0f;
                         allAllies = GameObject.FindGameObjectsWithTag("Ally");
                         var allyHit = false;
-                        foreach (var ally in allAllies)
+                        foreach (var currentAlly in allAllies)
                         {
-                            if ((Vector3.Distance(ally.transform.position, transform.position)) >= allyRange) continue;
-                            var goblinAlly = ally.GetComponent<GoblinAlly>();
-                            var skeletonAlly = ally.GetComponent<SkeletonAlly>();
+                            if ((Vector3.Distance(currentAlly.transform.position, transform.position)) >= allyRange) continue;
+                            var goblinAlly = currentAlly.GetComponent<GoblinAlly>();
+                            var skeletonAlly = currentAlly.GetComponent<SkeletonAlly>();
                             if (goblinAlly != null)
                             {
                                 if (!goblinAlly.IsDead())
@@ -154,10 +154,10 @@ namespace Enemy
         }
 
 
-        public void DamageEnemy(int damage, Transform attack)
+        public void DamageEnemy(int damage, Transform attacker)
         {
             FindObjectOfType<AudioManager>().Play("Goblin Damage");
-            StartCoroutine(MoveBack(attack));
+            StartCoroutine(MoveBack(attacker));
             // Health may go below zero; the death itself is handled in Update.
             health = health - damage;
         }

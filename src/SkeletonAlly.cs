@@ -189,7 +189,7 @@ namespace Enemy
             }
         }
 
-        public void DamageEnemy(int damage, Transform attack)
+        public void DamageEnemy(int damage, Transform attacker)
         {
             health -= damage;
         }

@@ -121,25 +121,25 @@ namespace Enemy
 
                     allAllies = GameObject.FindGameObjectsWithTag("Ally");
                     var allyHit = false;
-                    foreach (var allAlly in allAllies)
+                    foreach (var currentAlly in allAllies)
                     {
-                        if (Vector3.Distance(allAlly.transform.position, transform.position) < allyRange)
+                        if (Vector3.Distance(currentAlly.transform.position, transform.position) < allyRange)
                         {
-                            GoblinAlly allyEnemy = allAlly.GetComponent<GoblinAlly>();
-                            SkeletonAlly skeletonEnemy = allAlly.GetComponent<SkeletonAlly>();
-                            if (allyEnemy != null)
+                            GoblinAlly goblinAlly = currentAlly.GetComponent<GoblinAlly>();
+                            SkeletonAlly skeletonAlly = currentAlly.GetComponent<SkeletonAlly>();
+                            if (goblinAlly != null)
                             {
-                                if(!allyEnemy.IsDead())
+                                if(!goblinAlly.IsDead())
                                 {
-                                    allyEnemy.DamageEnemy(allyAttacking, transform);
+                                    goblinAlly.DamageEnemy(allyAttacking, transform);
                                     allyHit = true;
                                 }
                             }
-                            else if (skeletonEnemy != null)
+                            else if (skeletonAlly != null)
                             {
-                                if(!skeletonEnemy.IsDead())
+                                if(!skeletonAlly.IsDead())
                                 {
-                                    skeletonEnemy.DamageEnemy(allyAttacking, transform);
+                                    skeletonAlly.DamageEnemy(allyAttacking, transform);
                                     allyHit = true;
                                 }
                             }
@@ -159,11 +159,11 @@ namespace Enemy
             }
         }
 
-        public void DamageEnemy(int damage, Transform attack)
+        public void DamageEnemy(int damage, Transform attacker)
         {
             FindObjectOfType<Sound.AudioManager>().Play("Skeleton Damage");
             // Each hit starts its own coroutine. The first one to finish clears beingAttacked.
-            StartCoroutine(MoveBack(attack));
+            StartCoroutine(MoveBack(attacker));
             health -= damage;
         }
 
