@@ -119,14 +119,14 @@ namespace Enemy
                         var allyHit = false;
                         foreach (var currentAlly in allAllies)
                         {
-                            if ((Vector3.Distance(currentAlly.transform.position, transform.position)) >= allyRange) continue;
+                            if (Vector3.Distance(currentAlly.transform.position, transform.position) >= allyRange) continue;
                             var goblinAlly = currentAlly.GetComponent<GoblinAlly>();
                             var skeletonAlly = currentAlly.GetComponent<SkeletonAlly>();
                             if (goblinAlly != null)
                             {
                                 if (!goblinAlly.IsDead())
                                 {
-                                    goblinAlly.DamageEnemy(this.allyAttacking, this.transform);
+                                    goblinAlly.DamageEnemy(allyAttacking, transform);
                                     allyHit = true;
                                 }
                             }
@@ -134,7 +134,7 @@ namespace Enemy
                             {
                                 if (!skeletonAlly.IsDead())
                                 {
-                                    skeletonAlly.DamageEnemy(this.allyAttacking, this.transform);
+                                    skeletonAlly.DamageEnemy(allyAttacking, transform);
                                     allyHit = true;
                                 }
                             }
@@ -144,7 +144,7 @@ namespace Enemy
                 }
             // This check runs after the branches above, so a lethal hit takes effect on the next
             // Update. The dead flag makes the Die trigger and the sound play once.
-            if ((health <= 0) && (!dead))
+            if (health <= 0 && !dead)
             {
                 dead = true;
                 agent.enabled = false;
